@@ -1,3 +1,4 @@
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using BepInEx;
@@ -5,6 +6,7 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace FulingLaughReplacer
 {
@@ -73,13 +75,13 @@ namespace FulingLaughReplacer
             _harmony?.UnpatchSelf();
         }
 
-        private System.Collections.IEnumerator LoadReplacementClip(string path)
+        private IEnumerator LoadReplacementClip(string path)
         {
             // UnityWebRequest needs a file URL; Windows backslashes are turned into forward
             // slashes so the path forms a valid URI.
             string url = "file://" + path.Replace("\\", "/");
 
-            using (UnityEngine.Networking.UnityWebRequest request = UnityEngine.Networking.UnityWebRequestMultimedia.GetAudioClip(url, AudioType.WAV))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.WAV))
             {
                 yield return request.SendWebRequest();
 
@@ -90,7 +92,7 @@ namespace FulingLaughReplacer
                     yield break;
                 }
 
-                ReplacementClip = UnityEngine.Networking.DownloadHandlerAudioClip.GetContent(request);
+                ReplacementClip = DownloadHandlerAudioClip.GetContent(request);
                 ReplacementClip.name = "FulingLaughReplacer_Custom";
                 Log.LogInfo($"[FulingLaughReplacer] '{ReplacementFileName.Value}' erfolgreich geladen " +
                             $"({ReplacementClip.length:0.00}s, {ReplacementClip.channels} Kanal/Kanaele).");
